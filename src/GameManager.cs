@@ -33,9 +33,8 @@ public class GameManager : NetworkBehaviour
         string internalApiBaseUrl = null)
     {
         DedicatedMatchId = matchId;
-        // A null secret falls back to a fixed default, so leaving the argument out does not turn
-        // reporting off.
-        DedicatedMatchSecret = secret ?? "YOUR_DEDICATED_MATCH_SECRET";
+        // A null secret leaves the secret empty, which turns reporting off.
+        DedicatedMatchSecret = secret ?? "";
         if (!string.IsNullOrWhiteSpace(internalApiBaseUrl))
             DedicatedInternalApiBase = internalApiBaseUrl.TrimEnd('/');
         Logger.Log($"Configured dedicated match reporting for match id {matchId} with secret {(string.IsNullOrEmpty(DedicatedMatchSecret) ? "unset" : "set")} and internal api base {DedicatedInternalApiBase}");
@@ -720,8 +719,8 @@ public class GameManager : NetworkBehaviour
             yield return null;
         }
         yield return new WaitForSeconds(2);
-        // Reset is called without kickoff, so pucks are reset even after a kickoff goal.
-        Reset();
+        // After a kickoff goal only the ball is reset; the pucks stay where they are.
+        Reset(kickoff);
     }
     
     void OnScoreChanged(int oldScore, int newScore)
@@ -744,7 +743,7 @@ public class GameManager : NetworkBehaviour
         {
             foreach (Puck puck in pucks)
             {
-                puck.Reset(forceT:time);
+                puck.Reset(duration: time);
             }
         }
         ball.GetComponent<Ball>().Reset(time);

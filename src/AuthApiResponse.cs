@@ -1,0 +1,7 @@
+[System.Serializable]
+public class AuthApiResponse
+{
+    public bool ok;
+    public string token;
+    public string error;
+}

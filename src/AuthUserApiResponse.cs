@@ -1,0 +1,7 @@
+[System.Serializable]
+public class AuthUserApiResponse
+{
+    public bool ok;
+    public UserData user;
+    public string error;
+}

@@ -1,0 +1,6 @@
+using System;
+
+public static class GameEvents
+{
+    public static Action<Puck> OnSelectedPuckChanged;
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// A player as the matchmaker hands them over.
+/// </summary>
+public class MatchmadePlayer
+{
+    public string Name { get; set; }
+}

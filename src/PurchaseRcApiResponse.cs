@@ -1,0 +1,6 @@
+[System.Serializable]
+public class PurchaseRcApiResponse
+{
+    public bool ok;
+    public string error;
+}

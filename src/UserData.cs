@@ -1,0 +1,7 @@
+[System.Serializable]
+public class UserData
+{
+    public string username;
+    public int cc;
+    public int rc;
+}
