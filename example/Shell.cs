@@ -97,7 +97,7 @@ public static class Shell
         return $"{c.name}[{i}]";
     }
 
-    /// <summary>The active scene and every visible text, input field, button, slider and image.</summary>
+    /// <summary>The active scene and every visible text, input field, image and button; bodies' screen points.</summary>
     public static string Screen()
     {
         var sb = new StringBuilder($"== scene {SceneManager.GetActiveScene().name}\n");
@@ -107,8 +107,6 @@ public static class Shell
         foreach (var t in texts) sb.Append($"{Label(t, seen, texts.ToLookup(x => x.name))}: {t.text}{Colour(t)}\n");
         var fields = UnityEngine.Object.FindObjectsOfType<TMP_InputField>();
         foreach (var f in fields) sb.Append($"{Label(f, seen, fields.ToLookup(x => x.name))}: [{f.text}]\n");
-        var sliders = UnityEngine.Object.FindObjectsOfType<Slider>();
-        foreach (var s in sliders) sb.Append($"{Label(s, seen, sliders.ToLookup(x => x.name))}: {s.value:0.##} ({s.minValue:0.##} to {s.maxValue:0.##})\n");
         foreach (var i in UnityEngine.Object.FindObjectsOfType<Image>())
             sb.Append($"{i.name}: fill {i.fillAmount:0.00}, width {i.transform.localScale.x:0.00}{Colour(i)}\n");
         foreach (var b in UnityEngine.Object.FindObjectsOfType<Button>())

@@ -92,10 +92,15 @@ namespace UnityEngine
                     for (int j = i + 1; j < colliders.Count; j++)
                         if (!colliders[i].isTrigger && !colliders[j].isTrigger) Solve(colliders[i], colliders[j], enters);
             }
-            var now = new HashSet<(Collider2D, Collider2D)>();
+            // Triggers touch while they overlap; solid pairs from the step they meet until they part.
+            var now = new HashSet<(Collider2D, Collider2D)>(enters.Select(e => (e.Item1, e.Item2)));
             for (int i = 0; i < colliders.Count; i++)
                 for (int j = i + 1; j < colliders.Count; j++)
-                    if (Overlap(colliders[i], colliders[j], out _, out _, ContactSlop)) now.Add((colliders[i], colliders[j]));
+                {
+                    var (a, b) = (colliders[i], colliders[j]);
+                    bool trigger = a.isTrigger || b.isTrigger;
+                    if ((trigger || touching.Contains((a, b))) && Overlap(a, b, out _, out _, trigger ? 0 : ContactSlop)) now.Add((a, b));
+                }
             foreach (var (a, b) in touching.Except(now).ToList())
                 if (a.isTrigger || b.isTrigger) { Send(a, "OnTriggerExit2D", b); Send(b, "OnTriggerExit2D", a); }
             foreach (var (a, b) in now.Except(touching).ToList())
