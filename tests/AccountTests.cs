@@ -7,6 +7,8 @@ using Xunit;
 
 public class AccountTests : Harness
 {
+    private static readonly string AuthKey = (string)typeof(LoginManager).GetField("PlayerPrefsAuthKey", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+
     private static string NewName() => "u" + Guid.NewGuid().ToString("N").Substring(0, 10);
 
     private static void RegisterForm(string name)
@@ -44,7 +46,7 @@ public class AccountTests : Harness
         Assert.Equal(name, Text("usernameText"));
         Assert.Equal("0 CC", Text("ccText"));
         Assert.Equal("0 RC", Text("rcText"));
-        Assert.Equal(LoginManager.AuthToken, PlayerPrefs.GetString("LorlaLio.AuthToken"));
+        Assert.Equal(LoginManager.AuthToken, PlayerPrefs.GetString(AuthKey));
 
         PlayerPrefs.DeleteAll();
         RegisterForm(name);
@@ -132,7 +134,7 @@ public class AccountTests : Harness
     public void ServerErrorsReachTheCaller()
     {
         _ = Server;
-        PlayerPrefs.SetString("LorlaLio.AuthToken", "unknown");
+        PlayerPrefs.SetString(AuthKey, "unknown");
         Open("Login");
         string UserError()
         {

@@ -8,7 +8,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsSortMode { None }
 
     public class Object
     {
@@ -458,7 +458,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
-        public int buildIndex { get; internal set; }
     }
 
     public static class SceneManager
@@ -483,7 +482,7 @@ namespace UnityEngine.SceneManagement
             pending = null;
             foreach (var go in EngineHost.objects.Where(g => g.transform.parent == null && !g.keepOnLoad).ToArray())
                 EngineHost.DestroyTree(go);
-            active = new Scene { name = sceneName, buildIndex = BuildScenes.IndexOf(sceneName) };
+            active = new Scene { name = sceneName };
             sceneLoaded?.Invoke(active, LoadSceneMode.Single);
         }
     }

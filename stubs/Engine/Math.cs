@@ -127,9 +127,6 @@ namespace UnityEngine
             }
         }
 
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
-
         private N.Matrix4x4 LocalToWorld
         {
             get

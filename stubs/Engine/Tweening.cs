@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 namespace DG.Tweening
 {
-    public enum Ease { OutQuad, Linear, OutElastic }
+    public enum Ease { OutQuad, OutElastic }
 
     public delegate void TweenCallback();
 
@@ -24,7 +24,6 @@ namespace DG.Tweening
         {
             switch (ease)
             {
-                case Ease.Linear: return t;
                 case Ease.OutElastic:
                     if (t <= 0 || t >= 1) return t <= 0 ? 0 : 1;
                     float p = period > 0 ? period : 0.3f, a = amplitude, s;
