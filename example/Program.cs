@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 
 public static class Program
 {
-    private const float SettleSeconds = 0.25f;
+    private const float SettleSeconds = 0.5f;
 
     public static int Main(string[] args)
     {

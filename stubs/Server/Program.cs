@@ -5,4 +5,4 @@ for (int i = 0; i + 1 < args.Length; i++)
 var server = new GameServerStub(secret);
 await server.StartAsync();
 Console.WriteLine($"game server stand-in on {GameServerStub.Url}; internal match API {(string.IsNullOrEmpty(secret) ? "refuses every secret (no --secret given)" : "takes the secret given with --secret")}");
-await Task.Delay(Timeout.Infinite);
+await server.WaitForShutdownAsync();
