@@ -10,7 +10,6 @@ public class AudioManager : MonoBehaviour
     public static AudioManager instance;
 
     public AudioDirectory audioDirectory;
-    [SerializeField] private float goalSequenceGap = 1f;
 
     private AudioSource sfxSource;
     private AudioSource crowdSource;
@@ -72,7 +71,8 @@ public class AudioManager : MonoBehaviour
     IEnumerator CoroutineGoalScoredSfx()
     {
         PlayRandom(audioDirectory.refereeGoal);
-        yield return new WaitForSeconds(goalSequenceGap);
+        // The crowd cheers a second after the referee.
+        yield return new WaitForSeconds(1f);
         PlayRandom(audioDirectory.crowdCheering);
     }
 

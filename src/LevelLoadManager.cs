@@ -15,7 +15,6 @@ public class LevelLoadManager : MonoBehaviour
     public TMP_Text txtWinner;
     public TMP_Text txtScore;
     public Button btnMainMenu;
-    public string menuSceneName = "MainMenu";
 
     void Awake()
     {
@@ -45,6 +44,6 @@ public class LevelLoadManager : MonoBehaviour
     private void OnMainMenu()
     {
         gameOverPanel.SetActive(false);
-        LoadLevel(menuSceneName);
+        LoadLevel("MainMenu");
     }
 }
