@@ -97,7 +97,7 @@ public static class Shell
         return $"{c.name}[{i}]";
     }
 
-    /// <summary>The active scene and every visible text, input field, image and button; bodies' screen points.</summary>
+    /// <summary>The active scene and every visible text, input field, image and button; bodies' screen points and aim lines.</summary>
     public static string Screen()
     {
         var sb = new StringBuilder($"== scene {SceneManager.GetActiveScene().name}\n");
@@ -115,7 +115,14 @@ public static class Shell
         foreach (var body in UnityEngine.Object.FindObjectsOfType<Rigidbody2D>())
         {
             var p = cam.WorldToScreenPoint(body.transform.position);
-            sb.Append($"{body.name} at screen ({p.x:0}, {p.y:0})\n");
+            sb.Append($"{body.name} at screen ({p.x:0}, {p.y:0})");
+            var line = body.GetComponent<LineRenderer>();
+            if (line != null && line.enabled && line.positionCount == 2 && line.widthMultiplier > 0)
+            {
+                var end = cam.WorldToScreenPoint(body.transform.TransformPoint(line.GetPosition(1)));
+                sb.Append($", aim line to ({end.x:0}, {end.y:0})");
+            }
+            sb.Append('\n');
         }
         foreach (var player in UnityEngine.Object.FindObjectsOfType<Player>())
             sb.Append($"player at {player.transform.position}, colour {player.GetComponent<MeshRenderer>().material.color}; camera at {cam.transform.position}\n");

@@ -48,6 +48,7 @@ namespace UnityEngine
         public float widthMultiplier = 1;
         public int positionCount { get => points.Length; set => System.Array.Resize(ref points, value); }
         public void SetPosition(int index, Vector3 position) => points[index] = position;
+        public Vector3 GetPosition(int index) => points[index];
     }
 
     public class ParticleSystem : Component
