@@ -89,24 +89,27 @@ public static class Shell
         return null;
     }
 
-    private static string Label<T>(T c, Dictionary<string, int> seen, ILookup<string, T> all) where T : Component
+    /// <summary>Each object with its name, and an index where several share the name, as Find takes it.</summary>
+    private static IEnumerable<(T item, string label)> Labelled<T>(T[] items) where T : Component
     {
-        if (all[c.name].Count() < 2) return c.name;
-        seen.TryGetValue(c.name, out int i);
-        seen[c.name] = i + 1;
-        return $"{c.name}[{i}]";
+        var shared = items.GroupBy(i => i.name).Where(g => g.Count() > 1).Select(g => g.Key).ToHashSet();
+        var seen = new Dictionary<string, int>();
+        foreach (var item in items)
+        {
+            if (!shared.Contains(item.name)) { yield return (item, item.name); continue; }
+            seen.TryGetValue(item.name, out int i);
+            seen[item.name] = i + 1;
+            yield return (item, $"{item.name}[{i}]");
+        }
     }
 
     /// <summary>The active scene and every visible text, input field, image and button; bodies' screen points and aim lines.</summary>
     public static string Screen()
     {
         var sb = new StringBuilder($"== scene {SceneManager.GetActiveScene().name}\n");
-        var seen = new Dictionary<string, int>();
         string Colour(Graphic g) => g.color.r == 1 && g.color.g == 1 && g.color.b == 1 && g.color.a == 1 ? "" : $" ({g.color})";
-        var texts = UnityEngine.Object.FindObjectsOfType<TMP_Text>();
-        foreach (var t in texts) sb.Append($"{Label(t, seen, texts.ToLookup(x => x.name))}: {t.text}{Colour(t)}\n");
-        var fields = UnityEngine.Object.FindObjectsOfType<TMP_InputField>();
-        foreach (var f in fields) sb.Append($"{Label(f, seen, fields.ToLookup(x => x.name))}: [{f.text}]\n");
+        foreach (var (t, label) in Labelled(UnityEngine.Object.FindObjectsOfType<TMP_Text>())) sb.Append($"{label}: {t.text}{Colour(t)}\n");
+        foreach (var (f, label) in Labelled(UnityEngine.Object.FindObjectsOfType<TMP_InputField>())) sb.Append($"{label}: [{f.text}]\n");
         foreach (var i in UnityEngine.Object.FindObjectsOfType<Image>())
             sb.Append($"{i.name}: fill {i.fillAmount:0.00}, width {i.transform.localScale.x:0.00}{Colour(i)}\n");
         foreach (var b in UnityEngine.Object.FindObjectsOfType<Button>())

@@ -13,7 +13,6 @@ public class AudioManager : MonoBehaviour
 
     private AudioSource sfxSource;
     private AudioSource crowdSource;
-    private CrowdNoiseType crowdNoiseType;
     private bool isBallNearGoal;
 
     void Awake()
@@ -30,9 +29,11 @@ public class AudioManager : MonoBehaviour
         crowdSource.loop = true;
     }
 
+    /// <summary>
+    /// Normal is the only crowd noise there is: the ambience starts.
+    /// </summary>
     public void SetCrowdNoiseType(CrowdNoiseType type)
     {
-        crowdNoiseType = type;
         PlayCrowd();
     }
 

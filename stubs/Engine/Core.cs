@@ -45,7 +45,7 @@ namespace UnityEngine
         public static void Destroy(Object o)
         {
             if (o is GameObject go) EngineHost.DestroyTree(go);
-            else if (o is Component c && !c.destroyed) { EngineHost.Message(c, "OnDestroy"); c.destroyed = true; c.gameObject.components.Remove(c); }
+            else if (o is Component c && !c.destroyed) { EngineHost.DestroyComponent(c); c.gameObject.components.Remove(c); }
         }
 
         public static void DontDestroyOnLoad(Object o)
@@ -70,15 +70,16 @@ namespace UnityEngine
         public bool activeSelf { get; private set; } = true;
         public Transform transform { get; }
 
-        public GameObject(string name = "GameObject")
+        public GameObject(string name = "GameObject") : this(name, false) => EngineHost.objects.Add(this);
+
+        /// <summary>An object outside the scene: a prefab, or a copy that Instantiate has yet to place.</summary>
+        internal GameObject(string name, bool prefab)
         {
             this.name = name;
+            isPrefab = prefab;
             transform = new Transform { gameObject = this };
             components.Add(transform);
-            EngineHost.objects.Add(this);
         }
-
-        internal GameObject(string name, bool prefab) : this(name) { if (prefab) { isPrefab = true; EngineHost.objects.Remove(this); } }
 
         public GameObject gameObject => this;
         public bool activeInHierarchy => !destroyed && !isPrefab && activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
@@ -123,7 +124,7 @@ namespace UnityEngine
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
         public string tag { get => gameObject.tag; set => gameObject.tag = value; }
-        public bool CompareTag(string t) => gameObject.tag == t;
+        public bool CompareTag(string t) => gameObject.CompareTag(t);
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
     }
@@ -226,8 +227,6 @@ namespace UnityEngine
             SceneManagement.SceneManager.LoadPending();
         }
 
-        internal static void Quit() => QuitRequested = true;
-
         private static List<MonoBehaviour> Live() =>
             objects.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).Where(b => b.enabled).ToList();
 
@@ -267,20 +266,22 @@ namespace UnityEngine
         {
             if (go.destroyed) return;
             foreach (var child in go.transform.children.ToArray()) DestroyTree(child.gameObject);
-            foreach (var c in go.components.ToArray())
-            {
-                if (c is MonoBehaviour b && b.awoken) Message(c, "OnDestroy");
-                c.destroyed = true;
-            }
+            foreach (var c in go.components.ToArray()) DestroyComponent(c);
             go.destroyed = true;
             objects.Remove(go);
             go.transform.parent = null;
         }
 
+        /// <summary>An awoken script gets OnDestroy; then the component compares equal to null.</summary>
+        internal static void DestroyComponent(Component c)
+        {
+            if (c is MonoBehaviour b && b.awoken) Message(c, "OnDestroy");
+            c.destroyed = true;
+        }
+
         internal static GameObject CloneTree(GameObject source, Dictionary<Object, Object> map)
         {
-            var copy = new GameObject(source.name, true) { tag = source.tag, layer = source.layer };
-            copy.isPrefab = false;
+            var copy = new GameObject(source.name, false) { tag = source.tag, layer = source.layer };
             copy.SetActive(source.activeSelf);
             map[source] = copy;
             map[source.transform] = copy.transform;
@@ -371,7 +372,7 @@ namespace UnityEngine
     {
         public static int targetFrameRate = -1;
         public static string version => System.Reflection.Assembly.GetEntryAssembly()?.GetName().Version?.ToString(3) ?? "0.0.0";
-        public static void Quit() => EngineHost.Quit();
+        public static void Quit() => EngineHost.QuitRequested = true;
     }
 
     public static class Screen

@@ -67,6 +67,7 @@ namespace UnityEngine
     {
         private const float ContactSlop = 0.01f;
         private static readonly HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
+        private static CircleCollider2D probe;
 
         internal static void Clear() => touching.Clear();
 
@@ -84,7 +85,7 @@ namespace UnityEngine
             float fastest = bodies.Select(b => b.linearVelocity.magnitude).DefaultIfEmpty(0).Max();
             int substeps = Math.Clamp((int)MathF.Ceiling(fastest * dt / 0.05f), 1, 50);
             var colliders = Colliders();
-            var enters = new List<(Collider2D, Collider2D, Vector2)>();
+            var enters = new Dictionary<(Collider2D, Collider2D), Vector2>();
             for (int s = 0; s < substeps; s++)
             {
                 foreach (var rb in bodies) rb.transform.position += (Vector3)(rb.linearVelocity * (dt / substeps));
@@ -93,7 +94,7 @@ namespace UnityEngine
                         if (!colliders[i].isTrigger && !colliders[j].isTrigger) Solve(colliders[i], colliders[j], enters);
             }
             // Triggers touch while they overlap; solid pairs from the step they meet until they part.
-            var now = new HashSet<(Collider2D, Collider2D)>(enters.Select(e => (e.Item1, e.Item2)));
+            var now = new HashSet<(Collider2D, Collider2D)>(enters.Keys);
             for (int i = 0; i < colliders.Count; i++)
                 for (int j = i + 1; j < colliders.Count; j++)
                 {
@@ -105,7 +106,7 @@ namespace UnityEngine
                 if (a.isTrigger || b.isTrigger) { Send(a, "OnTriggerExit2D", b); Send(b, "OnTriggerExit2D", a); }
             foreach (var (a, b) in now.Except(touching).ToList())
                 if (a.isTrigger || b.isTrigger) { Send(a, "OnTriggerEnter2D", b); Send(b, "OnTriggerEnter2D", a); }
-            foreach (var (a, b, rel) in enters)
+            foreach (var ((a, b), rel) in enters)
                 if (!touching.Contains((a, b)))
                 {
                     Send(a, "OnCollisionEnter2D", new Collision2D { collider = b, relativeVelocity = rel });
@@ -162,14 +163,14 @@ namespace UnityEngine
             return true;
         }
 
-        private static void Solve(Collider2D a, Collider2D b, List<(Collider2D, Collider2D, Vector2)> enters)
+        private static void Solve(Collider2D a, Collider2D b, Dictionary<(Collider2D, Collider2D), Vector2> enters)
         {
             if (!Overlap(a, b, out var n, out float depth) || depth <= 0) return;
             Rigidbody2D ra = a.attachedRigidbody, rb = b.attachedRigidbody;
             float ia = ra != null ? 1 / ra.mass : 0, ib = rb != null ? 1 / rb.mass : 0;
             if (ia + ib == 0) return;
             Vector2 va = ra != null ? ra.linearVelocity : Vector2.zero, vb = rb != null ? rb.linearVelocity : Vector2.zero;
-            if (!enters.Any(e => e.Item1 == a && e.Item2 == b)) enters.Add((a, b, va - vb));
+            enters.TryAdd((a, b), va - vb);
             if (ra != null) ra.transform.position -= (Vector3)(n * (depth * ia / (ia + ib)));
             if (rb != null) rb.transform.position += (Vector3)(n * (depth * ib / (ia + ib)));
             float approach = Vector2.Dot(vb - va, n);
@@ -183,8 +184,11 @@ namespace UnityEngine
         public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask)
         {
             var candidates = Colliders().Where(c => (layerMask & (1 << c.gameObject.layer)) != 0).ToList();
-            var probe = new GameObject("probe", true).AddComponent<CircleCollider2D>();
-            probe.radius = 0;
+            if (probe == null)
+            {
+                probe = new GameObject("probe", true).AddComponent<CircleCollider2D>();
+                probe.radius = 0;
+            }
             int steps = Math.Max(1, (int)MathF.Ceiling((end - start).magnitude / 0.02f));
             for (int i = 0; i <= steps; i++)
             {

@@ -104,6 +104,7 @@ public class GameServerStub
             var body = await Body(ctx);
             string pack = Field(body, "pack");
             IResult result;
+            bool credited = false;
             lock (users)
             {
                 var user = Bearer(ctx);
@@ -113,9 +114,10 @@ public class GameServerStub
                 else
                 {
                     user.rc += Packs[pack];
+                    credited = true;
                     result = Results.Json(new { ok = true });
                 }
-                Console.WriteLine($"purchase-rc {pack} for {user?.username}: {(user != null && Paid && Packs.ContainsKey(pack ?? "") ? "paid" : "unpaid")}");
+                Console.WriteLine($"purchase-rc {pack} for {user?.username}: {(credited ? "paid" : "unpaid")}");
             }
             await result.ExecuteAsync(ctx);
         });
