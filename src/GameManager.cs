@@ -591,8 +591,8 @@ public class GameManager : NetworkBehaviour
         RpcPlayGoalScoredSfx();
         // Input stays frozen, because IsMoving reports true, until CoroutineReset finishes.
         freezeInput = true;
-        // A goal from the first flick after a reset is not scored and does not switch teams. The
-        // ball and pucks are still reset.
+        // A goal from the first flick after a reset is not scored and does not switch teams. Only
+        // the ball is reset; the pucks stay where they are.
         if(hitCounter == 1) // kickoff goal
         {
             Logger.Log("Kickoff goal");

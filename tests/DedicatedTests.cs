@@ -33,12 +33,15 @@ public class DedicatedTests : Harness
             GameManager.instance.ball.transform.position = new Vector3(0, 5.3f);
             Until(() => Field(id, "winner") == "red");
             Assert.Equal("3", Field(id, "status"));
+            Until(() => LevelLoadManager.instance.gameOverPanel.activeSelf);
+            Assert.Equal("Red wins", Text("txtWinner"));
 
             Do("stop");
             Assert.Equal("-1", Field(id, "status"));
             GameManager.ReportDedicatedMatchRoomClosed();
         });
         Assert.Equal(5, log.Split("Dedicated match PATCH success").Length - 1);
+        Assert.DoesNotContain("Exception", log);
     }
 
     [Fact]
