@@ -116,14 +116,15 @@ public class Ball : NetworkBehaviour
         // An impact speed of 2.5 plays at volume 0.5, and 5 or more plays at full volume.
         float volume = Mathf.Clamp01(relativeVelocity / maxVelocity);
 
+        // Clients, a host included, hear the hit through the RPC.
         if (collision.collider.CompareTag("wall"))
         {
-            AudioManager.instance.PlayWallHit(volume);
+            if (!isClient) AudioManager.instance.PlayWallHit(volume);
             RpcWallHitAudio(volume);
         }
         else if (collision.collider.CompareTag("Puck"))
         {
-            AudioManager.instance.PlayBallHit(volume);
+            if (!isClient) AudioManager.instance.PlayBallHit(volume);
             RpcBallHitAudio(volume);
         }
 

@@ -377,6 +377,9 @@ public class GameManager : NetworkBehaviour
             Debug.LogWarning("SwitchTeams called on client, skipping");
             return;
         }
+        // A switch still waiting for the field to stop is the one flip; a second would flip back.
+        if (switchingTeams)
+            return;
         StartCoroutine(CoroutineSwitchTeams());
     }
 
@@ -613,7 +616,7 @@ public class GameManager : NetworkBehaviour
             PlayGoalEffects(Team.Red);
         }
         // The switch happens before the game-over check, so the team also flips on the winning
-        // goal.
+        // goal. After a shot, the shot's pending switch is that flip.
         SwitchTeams();
         if(blueScore >= 3)
         {

@@ -105,7 +105,9 @@ public class LoginManager : MonoBehaviour
     private IEnumerator ResumeSessionCoroutine()
     {
         yield return StartCoroutine(FetchUserDataCoroutine(null, true));
-        ProceedToMainMenu();
+        // A token the server refused has been cleared; the player signs in again.
+        if (!string.IsNullOrEmpty(AuthToken))
+            ProceedToMainMenu();
         SetBusy(false);
     }
 
@@ -219,18 +221,24 @@ public class LoginManager : MonoBehaviour
                 yield break;
             }
 
-            AuthApiResponse response = JsonUtility.FromJson<AuthApiResponse>(text);
-            if (response.ok && !string.IsNullOrEmpty(response.token))
+            AuthApiResponse response = null;
+            try { response = JsonUtility.FromJson<AuthApiResponse>(text); }
+            catch (System.ArgumentException) { }
+            if (response != null && response.ok && !string.IsNullOrEmpty(response.token))
             {
                 AuthToken = response.token;
                 PlayerPrefs.SetString(PlayerPrefsAuthKey, response.token);
                 PlayerPrefs.Save();
-                yield return StartCoroutine(FetchUserDataCoroutine(null, true));
-                ProceedToMainMenu();
+                string userError = null;
+                yield return StartCoroutine(FetchUserDataCoroutine((ok, err, _) => userError = err, true));
+                if (userError == null)
+                    ProceedToMainMenu();
+                else
+                    error_txt.text = userError;
             }
             else
             {
-                error_txt.text = string.IsNullOrEmpty(response.error) ? "Request failed" : response.error;
+                error_txt.text = response == null || string.IsNullOrEmpty(response.error) ? "Request failed" : response.error;
             }
         }
 
@@ -418,6 +426,13 @@ public class LoginManager : MonoBehaviour
 
             if (request.responseCode < 200 || request.responseCode >= 300)
             {
+                // A token the server refuses is cleared, so no later start resumes it.
+                if (request.responseCode == 401)
+                {
+                    AuthToken = "";
+                    PlayerPrefs.DeleteKey(PlayerPrefsAuthKey);
+                    PlayerPrefs.Save();
+                }
                 onComplete?.Invoke(
                     false,
                     string.IsNullOrEmpty(text) ? "Request failed (" + request.responseCode + ")" : text,

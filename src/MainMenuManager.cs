@@ -34,6 +34,9 @@ public class MainMenuManager : MonoBehaviour
 
     void Start()
     {
+        // Awake has already sent the player back to the login scene.
+        if (LoginManager.instance == null)
+            return;
         LoginManager.OnUserDataUpdated += OnUserUpdated;
 
         usernameText.text = "";

@@ -48,7 +48,7 @@ public class Player : NetworkBehaviour
         if (isServer)
         {
             // Only the server moves the player, using the last input it received.
-            transform.Translate(new Vector3(input.x, 0f, input.y) * movingSpeed);
+            transform.Translate(new Vector3(input.x, 0f, input.y) * movingSpeed * Time.deltaTime);
         }
     }
 

@@ -190,9 +190,9 @@ public class Puck : NetworkBehaviour
 
         if (AudioManager.instance != null)
         {
-            AudioManager.instance.PlayPuckHit(volume);
-            // The server also forwards the volume so clients hear the hit, and clients simulating
-            // physics may play it from their own collision too.
+            // The server forwards the volume so clients, a host included, hear the hit once; a
+            // client simulating physics does not play it from its own collision too.
+            if (!isClient) AudioManager.instance.PlayPuckHit(volume);
             if (isServer) RpcPuckHitAudio(volume);
         }
     }
@@ -200,7 +200,8 @@ public class Puck : NetworkBehaviour
     [ClientRpc]
     void RpcPuckHitAudio(float vol)
     {
-        AudioManager.instance.PlayPuckHit(vol);
+        if (AudioManager.instance != null)
+            AudioManager.instance.PlayPuckHit(vol);
     }
 
     public void Reset(Vector3? position = null, float duration = 0.5f)
@@ -214,8 +215,8 @@ public class Puck : NetworkBehaviour
     Coroutine coroutineScheduleReset;
     public void ScheduleReset(Vector3 position, float duration = 0.5f)
     {
-        // Only the latest scheduled reset is kept, so an earlier one cannot be stopped by
-        // UnscheduleReset.
+        // Only the latest scheduled reset is kept, so an earlier one is stopped first.
+        UnscheduleReset();
         coroutineScheduleReset = StartCoroutine(CoroutineScheduleReset(position, duration));
     }
 

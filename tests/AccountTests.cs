@@ -75,6 +75,14 @@ public class AccountTests : Harness
         Restart();
         Open("Login");
         Until(() => Scene == "MainMenu" && Text("usernameText") == name);
+
+        StopServer();
+        _ = Server;
+        Restart();
+        Open("Login");
+        Until(() => PlayerPrefs.GetString(AuthKey) == "");
+        Shell.Frames(0.5f);
+        Assert.Equal("Login", Scene);
     }
 
     [Fact]
@@ -134,31 +142,43 @@ public class AccountTests : Harness
     public void ServerErrorsReachTheCaller()
     {
         _ = Server;
-        PlayerPrefs.SetString(AuthKey, "unknown");
         Open("Login");
         string UserError()
         {
+            typeof(LoginManager).GetProperty(nameof(LoginManager.AuthToken)).SetValue(null, "unknown");
             string error = null;
             LoginManager.instance.GetUserData((ok, err, user) => error = err);
             Until(() => error != null);
             return error;
         }
         Assert.Contains("Invalid token", UserError());
+        Assert.Equal("", LoginManager.AuthToken);
 
         StopServer();
         Assert.Equal("Cannot connect to destination host", UserError());
 
-        var listener = new TcpListener(IPAddress.Loopback, 2612);
-        listener.Start();
-        listener.BeginAcceptTcpClient(r =>
+        void Answer(string status, string body, Action request)
         {
-            using var client = listener.EndAcceptTcpClient(r);
-            var stream = client.GetStream();
-            _ = stream.Read(new byte[4096]);
-            stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"));
-        }, null);
-        try { Assert.Equal("Empty response from server", UserError()); }
-        finally { listener.Stop(); }
+            var listener = new TcpListener(IPAddress.Loopback, 2612);
+            listener.Start();
+            listener.BeginAcceptTcpClient(r =>
+            {
+                using var client = listener.EndAcceptTcpClient(r);
+                var stream = client.GetStream();
+                _ = stream.Read(new byte[4096]);
+                stream.Write(Encoding.ASCII.GetBytes($"HTTP/1.1 {status}\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n{body}"));
+            }, null);
+            try { request(); }
+            finally { listener.Stop(); }
+        }
+        Answer("200 OK", "", () => Assert.Equal("Empty response from server", UserError()));
+        Answer("502 Bad Gateway", "<html>Bad Gateway</html>", () =>
+        {
+            Do("type usernameInputLogin alice", "type passwordInputLogin password1", "click btnLogin");
+            Until(() => Text("error_txt") != "");
+        });
+        Assert.Equal("Request failed", Text("error_txt"));
+        Assert.True(Shell.Find<UnityEngine.UI.Button>("btnLogin").interactable);
     }
 
     [Fact]

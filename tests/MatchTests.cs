@@ -99,6 +99,7 @@ public class MatchTests : Harness
     {
         Open("Game");
         Do("join");
+        Shoot(PuckOf("RedPuck2"), -3);
         var puck = PuckOf("RedPuck1");
         var start = puck.transform.position;
         puck.transform.position = start + new Vector3(0, 1);
@@ -108,6 +109,9 @@ public class MatchTests : Harness
         Assert.True(Gm.redGoalEffects[0].isPlaying);
         Until(() => Gm.ball.transform.position.magnitude < 0.01f);
         Assert.Equal(start, puck.transform.position);
+        Until(() => !GameManager.isMoving);
+        Shell.Frames(0.2f);
+        Assert.Equal(Team.Blue, Gm.SelectedTeam);
 
         BallInto(-5.3f, 2);
         Assert.Equal(1, Gm.blueScore);

@@ -429,13 +429,18 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) ? v : defaultValue;
         public static void SetString(string key, string value) => Values[key] = value;
         public static void Save() => System.IO.File.WriteAllText(FilePath, System.Text.Json.JsonSerializer.Serialize(Values));
+        public static void DeleteKey(string key) => Values.Remove(key);
         public static void DeleteAll() { Values.Clear(); Save(); }
     }
 
     public static class JsonUtility
     {
         private static readonly System.Text.Json.JsonSerializerOptions options = new System.Text.Json.JsonSerializerOptions { IncludeFields = true };
-        public static T FromJson<T>(string json) => System.Text.Json.JsonSerializer.Deserialize<T>(json, options);
+        public static T FromJson<T>(string json)
+        {
+            try { return System.Text.Json.JsonSerializer.Deserialize<T>(json, options); }
+            catch (System.Text.Json.JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
+        }
     }
 
     [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
