@@ -55,7 +55,7 @@ public class GameManager : NetworkBehaviour
         _dedicatedRoomClosedReported = true;
         if (DedicatedMatchId <= 0 || string.IsNullOrEmpty(DedicatedMatchSecret))
             return;
-        using var req = DedicatedMatschInternalApi.BuildRequest(
+        using var req = DedicatedMatchInternalApi.BuildRequest(
             DedicatedInternalApiBase,
             DedicatedMatchId,
             DedicatedMatchSecret,
@@ -66,7 +66,7 @@ public class GameManager : NetworkBehaviour
         // has failed.
         while (!op.isDone)
             Thread.Sleep(16);
-        DedicatedMatschInternalApi.LogIfFailed(req);
+        DedicatedMatchInternalApi.LogIfFailed(req);
     }
 
     private static string Iso8601UtcNow() =>
@@ -231,9 +231,9 @@ public class GameManager : NetworkBehaviour
             yield break;
         if (string.IsNullOrEmpty(secret))
             yield break;
-        using var req = DedicatedMatschInternalApi.BuildRequest(baseUrl, matchId, secret, json);
+        using var req = DedicatedMatchInternalApi.BuildRequest(baseUrl, matchId, secret, json);
         yield return req.SendWebRequest();
-        DedicatedMatschInternalApi.LogIfFailed(req);
+        DedicatedMatchInternalApi.LogIfFailed(req);
     }
 
     /// <summary>Public helper for server-side components to update the winner.</summary>
@@ -244,9 +244,9 @@ public class GameManager : NetworkBehaviour
         if (string.IsNullOrEmpty(secret))
             yield break;
         string json = "{\"winner\":\"" + winnerLower + "\"}";
-        using var req = DedicatedMatschInternalApi.BuildWinnerRequest(baseUrl, matchId, secret, json);
+        using var req = DedicatedMatchInternalApi.BuildWinnerRequest(baseUrl, matchId, secret, json);
         yield return req.SendWebRequest();
-        DedicatedMatschInternalApi.LogIfFailed(req);
+        DedicatedMatchInternalApi.LogIfFailed(req);
     }
 
     private void ReportDedicatedMatchGameOver(Team winningTeam)

@@ -1,6 +1,6 @@
 using UnityEngine.Networking;
 
-internal static class DedicatedMatschInternalApi
+internal static class DedicatedMatchInternalApi
 {
     public static UnityWebRequest BuildRequest(string baseUrl, int matchId, string secret, string jsonBody)
     {
