@@ -82,16 +82,16 @@ public class Ball : NetworkBehaviour
         // 0.6. At speed 5 or more it is 0.
         float velocityOppositeToWall = 1f - Mathf.Clamp01(rb.linearVelocity.magnitude / maxWallStuckVelocity);
 
-        int btlrd = 0; // bottom toper left right
-        if (touchingB) btlrd++;
-        if (touchingT) btlrd++;
-        if (touchingL) btlrd++;
-        if (touchingR) btlrd++;
+        int wallsTouched = 0;
+        if (touchingB) wallsTouched++;
+        if (touchingT) wallsTouched++;
+        if (touchingL) wallsTouched++;
+        if (touchingR) wallsTouched++;
 
         // Scaled by the number of walls touched, so a ball wedged in a corner gets 1.2 from 0.6.
         // The touching flags are set only on the server, so elsewhere this is 0 and no force is
         // added.
-        velocityOppositeToWall *= btlrd;
+        velocityOppositeToWall *= wallsTouched;
 
         // Each touched wall pushes away from itself, so touching left and right together cancels
         // out.

@@ -172,12 +172,9 @@ public class NetPlayer : NetworkBehaviour
         if (GameManager.instance.SelectedTeam != myTeam)
             return;
 
-        PointerEventData ped = eventData as PointerEventData;
-        var touchPos = ped.position;
-
         // The shot direction is the clamped drag vector in the puck's local space, so its length
         // also carries the shot strength.
-        Vector2 direction = (Vector2)GameManager.SelectedPuck.lineEnd;
+        Vector2 direction = GameManager.SelectedPuck.lineEnd;
 
         CmdOnPointerUp(direction);
         CameraEffects.instance.ReleaseStretchFactor();
